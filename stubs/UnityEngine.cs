@@ -275,7 +275,7 @@ namespace UnityEngine.EventSystems
 {
     public class PointerEventData
     {
-        public enum InputButton { Left, Right, Middle }
+        public enum InputButton { Left, Right }
         public InputButton button;
         public Vector2 position, delta;
         public Camera pressEventCamera;
