@@ -370,17 +370,17 @@ namespace QuavaVex.FastNFurious
                 // 760 by 560 panel.
                 copyRect.offsetMin = copyRect.offsetMax = Vector2.zero;
                 Graphic target;
-                if (graphic is Image source_image)
+                if (graphic is Image sourceImage)
                 {
                     var image = copy.AddComponent<Image>();
-                    image.sprite = source_image.sprite; image.type = source_image.type;
-                    image.fillCenter = source_image.fillCenter; target = image;
+                    image.sprite = sourceImage.sprite; image.type = sourceImage.type;
+                    image.fillCenter = sourceImage.fillCenter; target = image;
                 }
                 else
                 {
-                    var source_raw = (RawImage)graphic;
-                    var raw = copy.AddComponent<RawImage>(); raw.texture = source_raw.texture;
-                    raw.uvRect = source_raw.uvRect; target = raw;
+                    var sourceRaw = (RawImage)graphic;
+                    var raw = copy.AddComponent<RawImage>(); raw.texture = sourceRaw.texture;
+                    raw.uvRect = sourceRaw.uvRect; target = raw;
                 }
                 target.color = graphic.color; target.material = graphic.material; target.raycastTarget = false;
             }
