@@ -192,13 +192,13 @@ namespace QuavaVex.FastNFurious
             Label(DisplayName(key), rect, x, y, 212, 18, 16);
             bool decimalValue = entry.SettingType == typeof(double);
             bool isChance = entry == PluginConfig.DeuteriumChancePercent;
-            var value = NumberField(x + 79, y + 18, decimalValue);
+            var field = NumberField(x + 79, y + 18, decimalValue);
             Label(isChance ? "%" : "×", rect, x + 132, y + 18, 14, 20, 14);
             // Uses invariant culture, so doubles always show a dot as the decimal separator, which
             // the parser below also expects.
-            Action refresh = () => value.SetTextWithoutNotify(Convert.ToString(draft[entry], System.Globalization.CultureInfo.InvariantCulture));
+            Action refresh = () => field.SetTextWithoutNotify(Convert.ToString(draft[entry], System.Globalization.CultureInfo.InvariantCulture));
             updateLabels.Add(refresh);
-            value.onEndEdit.AddListener(input =>
+            field.onEndEdit.AddListener(input =>
             {
                 // Commas become dots so "1,5" reads as 1.5. No sign is allowed, so negative text
                 // fails to parse. Parsed values are clamped to the entry's acceptable values.
@@ -243,10 +243,10 @@ namespace QuavaVex.FastNFurious
         {
             // Creates a 50 by 20 field whose text child is inset 3 units and centred.
             var go = new GameObject("Multiplier", typeof(RectTransform), typeof(Image), typeof(InputField));
-            var rectRect = Place(go, rect, x, y, 50, 20);
+            var fieldRect = Place(go, rect, x, y, 50, 20);
             var image = go.GetComponent<Image>();
             image.color = new Color(.06f, .14f, .20f, .94f);
-            var text = Label("", rectRect, 3, 0, 44, 20, 15);
+            var text = Label("", fieldRect, 3, 0, 44, 20, 15);
             text.alignment = TextAnchor.MiddleCenter;
             var input = go.GetComponent<InputField>();
             input.targetGraphic = image; input.textComponent = text; input.lineType = InputField.LineType.SingleLine;
