@@ -226,13 +226,13 @@ namespace QuavaVex.FastNFurious
                     int upper = Plugin.IsLauncher(entry) ? 10 : range.MaxValue;
                     draft[entry] = Mathf.Clamp((int)draft[entry] + direction, range.MinValue, upper);
                 }
-                else if (entry.Description.AcceptableValues is AcceptableValueRange<double> evaporation)
+                else if (entry.Description.AcceptableValues is AcceptableValueRange<double> decimalRange)
                 {
                     // Steps by 1 for the chance and 0.1 otherwise, rounded to one decimal so
                     // repeated steps such as 1.2 + 0.1 give exactly 1.3, then clamped to the
                     // range.
                     double next = Math.Round((double)draft[entry] + direction * (isChance ? 1.0 : .1), 1);
-                    draft[entry] = Math.Min(evaporation.MaxValue, Math.Max(evaporation.MinValue, next));
+                    draft[entry] = Math.Min(decimalRange.MaxValue, Math.Max(decimalRange.MinValue, next));
                 }
                 refresh();
             }
